@@ -266,9 +266,8 @@ namespace Evretia.Sound.Filters
                 sum += Math.Pow(input.ReadInt16(), 2);
             }
             input.BaseStream.Seek(initialPosition, SeekOrigin.Begin);
-            // This is the root of the summed squares scaled to full range and then divided by the
-            // frame length, not by its square root.
-            return Math.Sqrt(sum) / Int16.MaxValue / size;
+            // Root-mean-square level of the frame against full scale.
+            return Math.Sqrt(sum / size) / Int16.MaxValue;
         }
     }
 }
