@@ -58,9 +58,9 @@ namespace Evretia.Sound.Filters
             i=0;
             while(i++<length)
             {
-                // Subtracting the mean can exceed the Int16 range, and the cast truncates toward
-                // zero.
-                output.Write((Int16)(input.ReadInt16()-average));
+                // Subtracting the mean can exceed the Int16 range, so the result is clamped to it
+                // before the cast, which truncates toward zero.
+                output.Write((Int16)Math.Clamp(input.ReadInt16()-average, Int16.MinValue, Int16.MaxValue));
             }
         }
     }
