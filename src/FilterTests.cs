@@ -21,11 +21,15 @@ namespace Evretia.Sound
                 ProhibitDtd = false,
                 XmlResolver = null
             };
-            XmlReader reader = XmlReader.Create(@"http://en.wikipedia.org/wiki/Horse", settings);
+            using XmlReader reader = XmlReader.Create(@"http://en.wikipedia.org/wiki/Horse", settings);
             reader.Read();
-            // Expects html, body and div as the first elements in that order; any other markup
-            // makes these calls throw.
+            // Expects html, an optional head, body and div as the first elements in that order; any
+            // other markup makes these calls throw.
             reader.ReadStartElement("html");
+            if (reader.IsStartElement("head"))
+            {
+                reader.Skip();
+            }
             reader.ReadStartElement("body");
             reader.ReadStartElement("div");
             string body = reader.ReadString();

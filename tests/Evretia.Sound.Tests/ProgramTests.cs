@@ -27,7 +27,7 @@ namespace Evretia.Sound.Tests
                     while (reader.ReadLine() != "")
                     {
                     }
-                    string page = "<!DOCTYPE html><html xmlns=\"http://www.w3.org/1999/xhtml\"><body><div>" + divText + "</div></body></html>";
+                    string page = "<!DOCTYPE html><html xmlns=\"http://www.w3.org/1999/xhtml\"><head><title>Horse</title></head><body><div>" + divText + "</div></body></html>";
                     writer.Write("HTTP/1.1 200 OK\r\nContent-Type: application/xhtml+xml\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page);
                 }
             });
