@@ -104,9 +104,9 @@ namespace Evretia.Sound.Filters
                 return;
             }
             // Do the signal processing
-            double voiceAmplitude = Math.Pow(10, _outputVolumeDb/10);
-            // Gain maps the running voice level onto the target level, for example 0.501 / 0.01
-            // gives about 50.
+            double voiceAmplitude = Math.Pow(10, _outputVolumeDb/20);
+            // Gain maps the running voice level onto the target level, for example 0.708 / 0.01
+            // gives about 71.
             double k = voiceAmplitude/_voiceLTE;
             // Leave some headroom
             double threshold = Int16.MaxValue*0.9d/k;
@@ -155,6 +155,12 @@ namespace Evretia.Sound.Filters
                         {
                             _vadState = VadState.Open;
                             _buffersOpen = 0;
+                            if (_voiceLTE == 0)
+                            {
+                                // No voice level yet: the frame that opens the gate gives the first.
+                                _voiceLTE = lte;
+                                _voiceZCR = zcr;
+                            }
                             Console.WriteLine("State = OPEN");
                         }
                     }
@@ -209,9 +215,8 @@ namespace Evretia.Sound.Filters
 
         private bool IsVoice(int zcr, double lte)
         {
-            // The voice level stays zero until the first voice frame arrives in the Open state.
-            // Until then a frame counts as voice only when both measurements exceed five times the
-            // silence level.
+            // The voice level stays zero until the gate first opens. Until then a frame counts as
+            // voice only when both measurements exceed five times the silence level.
             if(_voiceZCR==0 && _voiceLTE==0)
             {
                 // No reliable data, return true by thresholds
