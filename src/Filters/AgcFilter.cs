@@ -13,7 +13,7 @@ namespace Evretia.Sound.Filters
     {
         private double _outputVolumeDb = -3; // dB
 
-        private static double _vadAlpha = 0.05;
+        private double _vadAlpha = 0.05;
         private const int VadBufferSize = 240;
         private const int VadBuffersToOpen = 3;
         private const int VadBuffersToClose = 5;

@@ -4,9 +4,6 @@ using Evretia.Sound.Filters;
 using Evretia.Sound.Formats;
 using Xunit;
 
-// AgcFilter keeps its alpha in a static field, so no two tests that make one may run at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Evretia.Sound.Tests
 {
     public class PipelineTests
