@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Security.Policy;
 using Evretia.Sound.Formats;
 
 namespace Evretia.Sound.Filters
@@ -127,7 +126,7 @@ namespace Evretia.Sound.Filters
 
         private void VoiceActivityDetector(BinaryReader input, long size)
         {
-            int zcr = calcZCR(input, size);
+            int zcr = CalcZCR(input, size);
             double lte = CalcLTE(input, size);
             switch(_vadState)
             {
@@ -234,7 +233,7 @@ namespace Evretia.Sound.Filters
         /// <param name="input"></param>
         /// <param name="size"></param>
         /// <returns></returns>
-        private static int calcZCR(BinaryReader input, long size)
+        private static int CalcZCR(BinaryReader input, long size)
         {
             long initialPosition = input.BaseStream.Position;
             int crossings = 0;
