@@ -254,7 +254,7 @@ namespace Evretia.Sound.Filters
         }
 
         /// <summary>
-        /// Calcs log-energy over frame
+        /// Calcs root-mean-square level over frame
         /// Puts stream position to the initial value.
         /// </summary>
         /// <param name="input"></param>
