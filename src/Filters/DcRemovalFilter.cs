@@ -22,14 +22,14 @@ namespace Evretia.Sound.Filters
 
         protected override void RewriteData(BinaryReader input, BinaryWriter output)
         {
-            PcmSoundFormat wf = (PcmSoundFormat)InputFormat;
-            if (wf.BitsPerSample == 16)
+            PcmSoundFormat format = (PcmSoundFormat)InputFormat;
+            if (format.BitsPerSample == 16)
             {
                 RemoveDc16(input, output);
             }
             else
             {
-                throw new ArgumentException("Unsupported bits per sample: " + wf.BitsPerSample + ".");
+                throw new ArgumentException("Unsupported bits per sample: " + format.BitsPerSample + ".");
             }
         }
 

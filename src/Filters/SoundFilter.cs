@@ -13,7 +13,7 @@ namespace Evretia.Sound.Filters
         #region Extensibility
 
         /// <summary>
-        /// Override to specify what format of input does this filter requires or <see langword="null"/> to accept any format. Example: return typeof(WaveFormat).
+        /// Override to specify what format of input does this filter requires or <see langword="null"/> to accept any format. Example: return typeof(PcmSoundFormat).
         /// </summary>
         public abstract Type RequiredInputFormatType { get; }
 
